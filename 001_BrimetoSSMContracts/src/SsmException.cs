@@ -1,0 +1,5 @@
+using System.ServiceModel;
+
+namespace Brimeto.SSM.Contracts
+{
+}
