@@ -13,7 +13,7 @@ namespace Brimeto.SSM.Persistence
 	/// SQL queries has been passed due to the need to create persistence services on storage engines that
 	/// do not support SQL.
 	/// </remarks>
-	public interface IProjectStorage
+	public interface IProjectStorage : IDisposable
 	{
 		/// <summary>
 		/// The logical clock of the rooted graph.
