@@ -243,7 +243,7 @@ namespace Brimeto.SSM.Persistence
                                 entity.EntityId, newSequence, existingRecord.UpdateSequence));
                         }
                         // sanity check that we don't try to change the entity type as well
-                        if (existingRecord.DataContractId != (short)contract.Item1 && existingRecord.DataContractId != (short)KnownEntityContract.TombStoneContract)
+                        if (existingRecord.DataContractId != (short)contract.Item1 && existingRecord.DataContractId != (short)KnownEntityContract.TombStone)
                         {
                             // Like the check above, this only reports the problem. Because the
                             // tombstone contract is exempt, a deleted entity may be recreated as a
@@ -255,7 +255,7 @@ namespace Brimeto.SSM.Persistence
                         // Each entity keeps a single row, so every write overwrites the previous
                         // state and sequence. GetUpdates therefore returns only the latest change
                         // per entity, and the sequences it returns can have gaps.
-                        existingRecord.UpdateAction = (byte)UpdateAction.AddOrModify;
+                        existingRecord.UpdateAction = (byte)UpdateAction.Modify;
                         existingRecord.UpdateSequence = newSequence;
                         existingRecord.Publisher = publisherId;
                         existingRecord.EntityBlob = contract.Item2;
@@ -265,7 +265,7 @@ namespace Brimeto.SSM.Persistence
                     {
                         SerializedEntity newRecord = new SerializedEntity();
                         newRecord.Id = entity.EntityId;
-                        newRecord.UpdateAction = (byte)UpdateAction.AddOrModify;
+                        newRecord.UpdateAction = (byte)UpdateAction.Modify;
                         newRecord.UpdateSequence = newSequence;
                         newRecord.Publisher = publisherId;
                         newRecord.EntityBlob = contract.Item2;

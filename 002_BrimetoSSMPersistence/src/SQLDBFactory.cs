@@ -250,13 +250,13 @@ namespace Brimeto.SSM.Persistence
 				insertCommand.Prepare();
 
 				// The "schema" row holds 4 and "current sequence" starts at 0.
-				insertCommand.Parameters["tag"].Value = "schema";
-				insertCommand.Parameters["value"].Value = 4;
+				insertCommand.Parameters["@tag"].Value = "schema";
+				insertCommand.Parameters["@value"].Value = 4;
 
 				insertCommand.ExecuteNonQuery();
 
-				insertCommand.Parameters["tag"].Value = "current sequence";
-				insertCommand.Parameters["value"].Value = 0;
+				insertCommand.Parameters["@tag"].Value = "current sequence";
+				insertCommand.Parameters["@value"].Value = 0;
 
 				insertCommand.ExecuteNonQuery();
 			}
