@@ -988,9 +988,9 @@ namespace Brimeto.SSM.Persistence
                     from edge in graphEdgeTable
                     where (edge.SourceId == observer)
                     orderby edge.SyntheticKey
-                    select edge.TargetId;
+                    select edge;
 
-                var results = records.Skip<Guid>(skip).Take<Guid>(take).ToList<Guid>();
+                var results = records.Skip(skip).Take(take).Select(edge => edge.TargetId).ToList<Guid>();
 
                 return results;
             }
