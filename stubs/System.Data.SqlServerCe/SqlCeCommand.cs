@@ -115,10 +115,7 @@ namespace System.Data.SqlServerCe
 
         private static bool IsDdl(string sql)
         {
-            string verb = sql.TrimStart();
-            return verb.StartsWith("CREATE", StringComparison.OrdinalIgnoreCase)
-                || verb.StartsWith("DROP", StringComparison.OrdinalIgnoreCase)
-                || verb.StartsWith("ALTER", StringComparison.OrdinalIgnoreCase);
+            return sql.TrimStart().StartsWith("CREATE", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

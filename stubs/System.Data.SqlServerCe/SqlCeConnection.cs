@@ -86,7 +86,7 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public override void EnlistTransaction(Transaction transaction)
         {
-            if (transaction == null || transaction.Equals(enlistedTransaction))
+            if (transaction.Equals(enlistedTransaction))
             {
                 return;
             }
