@@ -725,6 +725,7 @@ namespace Brimeto.SSM.Persistence
                         if (inWayConflict.EntityId == entityId)
                         {
                             // the mapping already exists, there is no need to add another record
+                            transactionScope.Complete();
                             return;
                         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Transactions;
 using System.Xml;
 using Brimeto.SSM.Contracts;
 using Brimeto.Survey.Project.SyncService;
@@ -175,6 +176,13 @@ namespace Brimeto.SSM.Tests
             service.PublishMapping(Native("A"), second);
             Assert.Equal(second, service.RetrieveMappingByNativeId(Native("A")));
             Assert.Equal(default(NativeIdentifier), service.RetrieveMappingByEntityId(first, Application));
+
+            // Publishing the mapping that already stands leaves the caller's transaction able to commit.
+            using (TransactionScope scope = new TransactionScope())
+            {
+                service.PublishMapping(Native("A"), second);
+                scope.Complete();
+            }
 
             service.PublishMapping(Native("B"), Guid.NewGuid());
             service.PublishMapping(Native("C"), Guid.NewGuid());
