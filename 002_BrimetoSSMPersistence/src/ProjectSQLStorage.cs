@@ -123,8 +123,16 @@ namespace Brimeto.SSM.Persistence
             m_dbConnectionPool = new SqlCeConnectionPool(m_ConnectionString);
 
             // Throws InvalidDataException when the schema property is missing or does not equal
-            // c_RequiredSchema.
-            InitializeStateFromDbFile();
+            // c_RequiredSchema; the pool is closed before the exception leaves.
+            try
+            {
+                InitializeStateFromDbFile();
+            }
+            catch
+            {
+                m_dbConnectionPool.Dispose();
+                throw;
+            }
         }
 
         protected virtual void Dispose(bool disposing)

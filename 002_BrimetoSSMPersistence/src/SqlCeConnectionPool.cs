@@ -58,17 +58,20 @@ namespace Brimeto.SSM.Persistence
 		}
 
 		/// <summary>
-		/// Closes every pooled connection and starts a fresh empty map, so later Connection reads
-		/// open new connections.
+		/// Closes every pooled connection and empties the map under the same lock as Connection, so
+		/// later Connection reads open new connections.
 		/// </summary>
 		public void Dispose()
 		{
-			foreach(KeyValuePair<int, SqlCeConnection> poolMapEntry in this.threadConnectionMap)
+			lock(this.threadConnectionMap)
 			{
-				poolMapEntry.Value.Close();
-			}
+				foreach(KeyValuePair<int, SqlCeConnection> poolMapEntry in this.threadConnectionMap)
+				{
+					poolMapEntry.Value.Close();
+				}
 
-			this.threadConnectionMap = new Dictionary<int,SqlCeConnection>();
+				this.threadConnectionMap.Clear();
+			}
 		}
 
 		private Dictionary<int, SqlCeConnection> threadConnectionMap;
