@@ -30,10 +30,10 @@ namespace Brimeto.Survey.Project.SyncService
         /// </summary>
         protected ServiceLifetimeNotificationBase()
         {
-            // The monitor is notified before the logging id is assigned, so during that call
-            // LoggingInstanceId still holds its default value.
-            ServiceLifetimeMonitor.ServiceInstantiated(this);
+            // The logging id is assigned before the monitor is notified, so the monitor sees the
+            // same LoggingInstanceId at instantiation and at disposal.
             m_LoggingInstanceId = Guid.NewGuid();
+            ServiceLifetimeMonitor.ServiceInstantiated(this);
         }
         #endregion Constructors
 
