@@ -116,7 +116,7 @@ namespace Brimeto.SSM.Persistence
         /// </summary>
         /// <param name="signature">A data contract signature string</param>
         /// <returns>A value from the enum KnownEntityContract</returns>
-        public static KnownEntityContract MapSignatureToKnowContract(string signature)
+        public static KnownEntityContract MapSignatureToKnownContract(string signature)
         {
             // An unknown signature throws KeyNotFoundException rather than returning a default
             // member.

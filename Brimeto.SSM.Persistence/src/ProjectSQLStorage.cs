@@ -512,7 +512,7 @@ namespace Brimeto.SSM.Persistence
             short typeFilter;
             try
             {
-                typeFilter = (short)DataContractTypeSignatures.MapSignatureToKnowContract(entitySignature);
+                typeFilter = (short)DataContractTypeSignatures.MapSignatureToKnownContract(entitySignature);
             }
             catch (KeyNotFoundException ke)
             {
@@ -587,7 +587,7 @@ namespace Brimeto.SSM.Persistence
             short typeFilter;
             try
             {
-                typeFilter = (short)DataContractTypeSignatures.MapSignatureToKnowContract(entitySignature);
+                typeFilter = (short)DataContractTypeSignatures.MapSignatureToKnownContract(entitySignature);
             }
             catch (KeyNotFoundException ke)
             {
@@ -740,12 +740,12 @@ namespace Brimeto.SSM.Persistence
                         nativeIdMapTable.DeleteOnSubmit(inWayConflict);
                     }
 
-                    var exisitingRowsForId =
+                    var existingRowsForId =
                         from idMap in nativeIdMapTable
                         where (idMap.Publisher == nativeId.ApplicationIdentifier &&
                         idMap.EntityId == entityId)
                         select idMap;
-                    inWayConflict = exisitingRowsForId.SingleOrDefault();
+                    inWayConflict = existingRowsForId.SingleOrDefault();
                     if (null != inWayConflict)
                     {
                         nativeIdMapTable.DeleteOnSubmit(inWayConflict);
@@ -932,14 +932,14 @@ namespace Brimeto.SSM.Persistence
         /// <param name="observed">list of entity Guids.</param>
         public void AddObservedEntities(Guid observer, IList<Guid> observed)
         {
-            const String commantText = "INSERT INTO [EntityDirectedGraph] ([SourceId], [TargetId]) VALUES (@source, @target)";
-            using (SqlCeCommand computeSql = new SqlCeCommand(commantText, ThreadSpecificConnection))
+            const String commandText = "INSERT INTO [EntityDirectedGraph] ([SourceId], [TargetId]) VALUES (@source, @target)";
+            using (SqlCeCommand insertCommand = new SqlCeCommand(commandText, ThreadSpecificConnection))
             {
-                computeSql.Parameters.Add("@source", System.Data.SqlDbType.UniqueIdentifier);
-                computeSql.Parameters.Add("@target", System.Data.SqlDbType.UniqueIdentifier);
+                insertCommand.Parameters.Add("@source", System.Data.SqlDbType.UniqueIdentifier);
+                insertCommand.Parameters.Add("@target", System.Data.SqlDbType.UniqueIdentifier);
                 // The command is prepared once and reused for every target, with only the
                 // parameter values changing.
-                computeSql.Prepare();
+                insertCommand.Prepare();
 
                 try
                 {
@@ -948,9 +948,9 @@ namespace Brimeto.SSM.Persistence
                     // nothing.
                     foreach (Guid entityGuid in observed)
                     {
-                        computeSql.Parameters["@source"].Value = observer;
-                        computeSql.Parameters["@target"].Value = entityGuid;
-                        computeSql.ExecuteNonQuery();
+                        insertCommand.Parameters["@source"].Value = observer;
+                        insertCommand.Parameters["@target"].Value = entityGuid;
+                        insertCommand.ExecuteNonQuery();
                     }
                 }
                 catch (SqlCeException ce)
@@ -966,16 +966,16 @@ namespace Brimeto.SSM.Persistence
         /// <param name="observer">the entityId of the aggregate for which per client Entity ID was received</param>
         public void ClearObserved(Guid observer)
         {
-            const String commantText = "delete from [EntityDirectedGraph] where @observer = [SourceId]";
-            using (SqlCeCommand computeSql = new SqlCeCommand(commantText, ThreadSpecificConnection))
+            const String commandText = "delete from [EntityDirectedGraph] where @observer = [SourceId]";
+            using (SqlCeCommand deleteCommand = new SqlCeCommand(commandText, ThreadSpecificConnection))
             {
-                computeSql.Parameters.Add("@observer", System.Data.SqlDbType.UniqueIdentifier);
-                computeSql.Prepare();
+                deleteCommand.Parameters.Add("@observer", System.Data.SqlDbType.UniqueIdentifier);
+                deleteCommand.Prepare();
 
-                computeSql.Parameters["@observer"].Value = observer;
+                deleteCommand.Parameters["@observer"].Value = observer;
                 // This removes every edge that starts at the observer; the edges that point to it
                 // are kept.
-                computeSql.ExecuteNonQuery();
+                deleteCommand.ExecuteNonQuery();
             }
         }
 

@@ -25,7 +25,7 @@ namespace Brimeto.SSM.Persistence
 			{
 				// It's a bit of a pain to propagate the passed connection string into factory that was
 				// constructed fresh from .Net land, so we use close coupling here instead (i.e. we are essentially
-				// a friend class with QPSQLStorage)
+				// a friend class with ProjectSQLStorage)
 				tempConnection.Open();
 
 				// So we can turn around and call DB file level operations
@@ -161,7 +161,7 @@ namespace Brimeto.SSM.Persistence
 		private void DefineEntityDirectedGraphTable()
 		{
 
-			string imageImportTableString =
+			string graphTableString =
 				@"CREATE TABLE [EntityDirectedGraph]
 				(
 					[SyntheticKey] [int] IDENTITY(1,1) NOT NULL,
@@ -173,7 +173,7 @@ namespace Brimeto.SSM.Persistence
 					)
 				)";
 
-			ExecuteTableCreateDdl(imageImportTableString);
+			ExecuteTableCreateDdl(graphTableString);
 
 			// Indexes SourceId so edges can be looked up from their source.
 			string indexString = 
