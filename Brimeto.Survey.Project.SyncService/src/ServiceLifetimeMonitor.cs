@@ -56,7 +56,7 @@ namespace Brimeto.Survey.Project.SyncService {
                 m_ActiveServiceInstances.Add(instance);
                 // Handlers run inside the lock; a handler that calls back into this class on
                 // another thread will deadlock.
-                if (m_ActiveServiceInstances.Count == 1) { RaiseServicesStated(); }
+                if (m_ActiveServiceInstances.Count == 1) { RaiseServicesStarted(); }
             }
         }
 
@@ -88,7 +88,7 @@ namespace Brimeto.Survey.Project.SyncService {
         /// <summary>
         /// Handlers get a null sender because the events are static.
         /// </summary>
-        private static void RaiseServicesStated() { if (m_ServicesStarted != null) { m_ServicesStarted(null, new EventArgs()); } }
+        private static void RaiseServicesStarted() { if (m_ServicesStarted != null) { m_ServicesStarted(null, new EventArgs()); } }
         private static void RaiseServicesStopped() { if (m_ServicesStopped != null) { m_ServicesStopped(null, new EventArgs()); } }
     }
 }
