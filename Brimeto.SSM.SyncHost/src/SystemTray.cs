@@ -36,7 +36,7 @@ namespace Brimeto.SSM.SyncHost
 
         private static TraceSwitch ShutDownTimerSwitch = new TraceSwitch("ShutDownTimer", "Log the usage of service instances.");
         private bool m_ShutdownTimerArmed;
-        private int m_ShutdownTicCount;
+        private int m_ShutdownTickCount;
 
         private void InitializeNotifyIcon()
         {
@@ -53,11 +53,11 @@ namespace Brimeto.SSM.SyncHost
         {
             base.OnLoad(e);
 
-            ServiceLifetimeMonitor.ServicesStarted += ServiceManager_ServicesStarted;
-            ServiceLifetimeMonitor.AllServicesStopped += ServiceManager_AllServicesStopped;
+            ServiceLifetimeMonitor.ServicesStarted += ServiceLifetimeMonitor_ServicesStarted;
+            ServiceLifetimeMonitor.AllServicesStopped += ServiceLifetimeMonitor_AllServicesStopped;
 
             // From 1, the first tick leaves 0 and the second goes below zero and closes the form.
-            m_ShutdownTicCount = 1;
+            m_ShutdownTickCount = 1;
             m_ShutdownTimerArmed = true;
             CountdownTimer.Enabled = true;
 
@@ -70,8 +70,8 @@ namespace Brimeto.SSM.SyncHost
         {
             ServiceHostsManager.CloseHosts();
 
-            ServiceLifetimeMonitor.ServicesStarted -= ServiceManager_ServicesStarted;
-            ServiceLifetimeMonitor.AllServicesStopped -= ServiceManager_AllServicesStopped;
+            ServiceLifetimeMonitor.ServicesStarted -= ServiceLifetimeMonitor_ServicesStarted;
+            ServiceLifetimeMonitor.AllServicesStopped -= ServiceLifetimeMonitor_AllServicesStopped;
 
             CountdownTimer.Dispose();
 
@@ -82,7 +82,7 @@ namespace Brimeto.SSM.SyncHost
         {
             if (m_ShutdownTimerArmed)
             {
-                if (--m_ShutdownTicCount < 0)
+                if (--m_ShutdownTickCount < 0)
                 {
                     this.Close();
                 }
@@ -94,16 +94,16 @@ namespace Brimeto.SSM.SyncHost
             this.Close();
         }
 
-        private void ServiceManager_ServicesStarted(object sender, EventArgs e)
+        private void ServiceLifetimeMonitor_ServicesStarted(object sender, EventArgs e)
         {
             m_ShutdownTimerArmed = false;
         }
 
-        private void ServiceManager_AllServicesStopped(object sender, EventArgs e)
+        private void ServiceLifetimeMonitor_AllServicesStopped(object sender, EventArgs e)
         {
             // The timer keeps running while disarmed, so the first tick after this can come early,
             // and the form closes between one and two intervals later.
-            m_ShutdownTicCount = 1;
+            m_ShutdownTickCount = 1;
             m_ShutdownTimerArmed = true;
         }
     }
