@@ -168,7 +168,7 @@ namespace Brimeto.Survey.Project.SyncService {
                 // The field is cleared before the store is disposed, so a call racing with
                 // disposal fails the initialization check instead of reaching a store that is
                 // closing.
-                IDisposable doDispose = m_Storage as IDisposable;
+                IDisposable doDispose = m_Storage;
                 m_Storage = null;
                 if (doDispose != null) { doDispose.Dispose(); }
             }

@@ -45,7 +45,7 @@ namespace Brimeto.Survey.Project.SyncService {
                 NetNamedPipeBinding binding = new NetNamedPipeBinding( NetNamedPipeSecurityMode.Transport );
                 // Published entities can be large, so the message cap is raised from the WCF
                 // default of 65,536 bytes to the largest value the binding accepts.
-                binding.MaxReceivedMessageSize = ( long )Int32.MaxValue;
+                binding.MaxReceivedMessageSize = Int32.MaxValue;
                 // Sessions on this endpoint hold storage open between calls, so they must not time
                 // out while a client is idle.
                 binding.ReceiveTimeout = TimeSpan.MaxValue;
