@@ -36,8 +36,7 @@ namespace Brimeto.SSM.Contracts
 
             // Both halves must match, so the same entity under two native names gives two distinct
             // tuples.
-            bool equal = (this.EntityId == c.EntityId) && (this.NativeId == c.NativeId);
-            return equal;
+            return (this.EntityId == c.EntityId) && (this.NativeId == c.NativeId);
         }
 
         public override int GetHashCode()

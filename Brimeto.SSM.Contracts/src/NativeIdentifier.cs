@@ -66,8 +66,7 @@ namespace Brimeto.SSM.Contracts
 
             // Uses ordinal string equality, so names differing only in case or whitespace are
             // different identifiers, and two null names are equal.
-            bool equal = (this.ApplicationIdentifier == c.ApplicationIdentifier) && (this.ApplicationSpecifiedName == c.ApplicationSpecifiedName);
-            return equal;
+            return (this.ApplicationIdentifier == c.ApplicationIdentifier) && (this.ApplicationSpecifiedName == c.ApplicationSpecifiedName);
         }
 
         public override int GetHashCode()

@@ -63,12 +63,10 @@ namespace Brimeto.SSM.Persistence
                 s_knownSignatureMap[signature] = kec;
 
                 // add to the map from the type signature (via it's TypeHandle) to the KnownEntityContract enum
-                RuntimeTypeHandle handle = type.TypeHandle;
                 // TypeHandle.Value is a runtime pointer, so this key holds only within the current
                 // process and must never be written to the store; the persisted form is the
                 // signature string.
-                long lh = handle.Value.ToInt64();
-                s_knownTypeMap[lh] = kec;
+                s_knownTypeMap[type.TypeHandle.Value.ToInt64()] = kec;
             }
         }
 
@@ -132,9 +130,7 @@ namespace Brimeto.SSM.Persistence
         {
             // Only the exact types returned by MapKnownContractToType are keys here; a subclass or
             // any other type throws KeyNotFoundException.
-            RuntimeTypeHandle handle=type.TypeHandle;
-            long lh = handle.Value.ToInt64();
-            return s_knownTypeMap[lh];
+            return s_knownTypeMap[type.TypeHandle.Value.ToInt64()];
         }
 
         /// <summary>

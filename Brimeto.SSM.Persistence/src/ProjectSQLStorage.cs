@@ -52,10 +52,8 @@ namespace Brimeto.SSM.Persistence
         {
             // ssce:enlist=true lets the connection enlist in the ambient System.Transactions
             // transaction, which every TransactionScope in this class relies on.
-            string cs = String.Format(CultureInfo.InvariantCulture,
+            return String.Format(CultureInfo.InvariantCulture,
                 "datasource='{0}';ssce:enlist=true;ssce:max database size=1024; LCID=1033;ssce:mode=Read Write", dbFilePath);
-
-            return cs;
         }
 
         /// <summary>
@@ -80,9 +78,7 @@ namespace Brimeto.SSM.Persistence
             // that SQLDBFactory left without it fails at once.
             SQLDBFactory.Create(connectionString);
 
-            ProjectSQLStorage newStorage = new ProjectSQLStorage(connectionString);
-
-            return newStorage;
+            return new ProjectSQLStorage(connectionString);
         }
 
         /// <summary>
@@ -107,9 +103,7 @@ namespace Brimeto.SSM.Persistence
 
             string connectionString = BuildConnectionString(dbFilePath);
 
-            ProjectSQLStorage newStorage = new ProjectSQLStorage(connectionString);
-
-            return newStorage;
+            return new ProjectSQLStorage(connectionString);
         }
 
         /// <summary>
@@ -502,8 +496,7 @@ namespace Brimeto.SSM.Persistence
                 // At most 100 rows are returned, in sequence order. To page, pass the last
                 // returned Sequence as highestSeenSequence. For example, with changes stamped 1 to
                 // 250, calls with 0, 100 and 200 return 100, 100 and 50 rows.
-                var results = records.Take<UpdateResult>(100).ToList<UpdateResult>();
-                return results;
+                return records.Take<UpdateResult>(100).ToList<UpdateResult>();
             }
         }
 
@@ -538,8 +531,7 @@ namespace Brimeto.SSM.Persistence
                         EntitySignature = (UpdateAction)serializedEntity.UpdateAction == UpdateAction.Delete ? null :
                         DataContractTypeSignatures.MapKnownContractToSignature((KnownEntityContract)serializedEntity.DataContractId)
                     };
-                var results = records.Take<UpdateResult>(100).ToList<UpdateResult>();
-                return results;
+                return records.Take<UpdateResult>(100).ToList<UpdateResult>();
             }
         }
 
@@ -574,8 +566,7 @@ namespace Brimeto.SSM.Persistence
                     };
                 // Unlike GetUpdates(long), this overload applies no 100-row cap and returns every
                 // later change.
-                var results = records.ToList();
-                return results;
+                return records.ToList();
             }
         }
 
@@ -619,8 +610,7 @@ namespace Brimeto.SSM.Persistence
                                                      ApplicationSpecifiedName = idMap.NativeId
                                                  }).SingleOrDefault()
                     };
-                var results = records.ToList();
-                return results;
+                return records.ToList();
             }
         }
 
@@ -857,10 +847,8 @@ namespace Brimeto.SSM.Persistence
                 // ReadObject with false skips the check on the root element name.
                 using (XmlDictionaryReader bodyReader = XmlDictionaryReader.CreateBinaryReader(bodyBlob, XmlDictionaryReaderQuotas.Max))
                 {
-                    object readObject = serializer.ReadObject(bodyReader, false);
-
                     // This cast throws if the mapped type does not derive from Entity.
-                    recorded = (Entity)readObject;
+                    recorded = (Entity)serializer.ReadObject(bodyReader, false);
                 }
             }
             else
@@ -915,8 +903,7 @@ namespace Brimeto.SSM.Persistence
         {
             try
             {
-                long currentSequence = ReadIntegerProperty("current sequence");
-                return currentSequence;
+                return ReadIntegerProperty("current sequence");
             }
             catch (InvalidOperationException oe)
             {
@@ -999,9 +986,7 @@ namespace Brimeto.SSM.Persistence
                     orderby edge.SyntheticKey
                     select edge;
 
-                var results = records.Skip(skip).Take(take).Select(edge => edge.TargetId).ToList<Guid>();
-
-                return results;
+                return records.Skip(skip).Take(take).Select(edge => edge.TargetId).ToList<Guid>();
             }
         }
         /// <summary>

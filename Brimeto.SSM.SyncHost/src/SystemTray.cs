@@ -28,10 +28,8 @@ namespace Brimeto.SSM.SyncHost
                 : 10;
 
             // Two ticks make up the delay, so each tick lasts half of it
-            int countDownInterval = shutdownDelayTicks * 500;
-
             // A Delay of 30 gives 15000 ms here.
-            CountdownTimer.Interval = countDownInterval;
+            CountdownTimer.Interval = shutdownDelayTicks * 500;
         }
 
         private static TraceSwitch ShutDownTimerSwitch = new TraceSwitch("ShutDownTimer", "Log the usage of service instances.");
