@@ -31,7 +31,7 @@ namespace Brimeto.SSM.Persistence
         /// The 'schema' property must equal this value exactly. Both older and newer files are
         /// rejected.
         /// </summary>
-        const long c_RequiredSchema = 4;
+        internal const long c_RequiredSchema = 4;
         /// <summary>
         /// This is the maximum length, in characters, of a native id or import id. Every method
         /// that writes a mapping checks it first.

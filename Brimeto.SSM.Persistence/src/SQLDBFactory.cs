@@ -249,9 +249,9 @@ namespace Brimeto.SSM.Persistence
 
 				insertCommand.Prepare();
 
-				// The "schema" row holds 4 and "current sequence" starts at 0.
+				// The "schema" row holds the version ProjectSQLStorage requires and "current sequence" starts at 0.
 				insertCommand.Parameters["@tag"].Value = "schema";
-				insertCommand.Parameters["@value"].Value = 4;
+				insertCommand.Parameters["@value"].Value = ProjectSQLStorage.c_RequiredSchema;
 
 				insertCommand.ExecuteNonQuery();
 
